@@ -29,5 +29,44 @@ namespace LANLETRA.PerformanceMonitor.Common {
                 this.APUAdapterMetric = APUMetric;
                 this.GPUAdapterMetrics = GPUMetrics;
         }
+
+        #region BaseMetric Overrides
+
+        /// <summary>
+        /// The APU columns come first, then each adapter's in list order, as Metric writes its GPUs.
+        /// </summary>
+        public override string GetPropertyNames(string delimiter) {
+            string propertyNames = string.Empty;
+
+            if(this.APUAdapterMetric != null) {
+                propertyNames += this.APUAdapterMetric.GetPropertyNames(delimiter);
+            }
+
+            if(this.GPUAdapterMetrics != null) {
+                foreach(GPUMetric metric in this.GPUAdapterMetrics) {
+                    propertyNames += metric.GetPropertyNames(delimiter);
+                }
+            }
+
+            return propertyNames;
+        }
+
+        public override string GetPropertyValues(string delimiter) {
+            string propertyValues = string.Empty;
+
+            if(this.APUAdapterMetric != null) {
+                propertyValues += this.APUAdapterMetric.GetPropertyValues(delimiter);
+            }
+
+            if(this.GPUAdapterMetrics != null) {
+                foreach(GPUMetric metric in this.GPUAdapterMetrics) {
+                    propertyValues += metric.GetPropertyValues(delimiter);
+                }
+            }
+
+            return propertyValues;
+        }
+
+        #endregion // BaseMetric Overrides
     }
 }

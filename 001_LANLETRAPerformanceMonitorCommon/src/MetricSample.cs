@@ -5,6 +5,12 @@ namespace LANLETRA.PerformanceMonitor.Common {
     /// </summary>
     public class MetricSample : BaseMetric {
         /// <summary>
+        /// {0} is the delimiter and {1} the sample's Id; usage comes before speed in both schemas.
+        /// </summary>
+        private const string PropertyNamesSchema = "{1} Utilization{0}{1} Speed{0}";
+        private const string PropertyValuesSchema = "{1}{0}{2}{0}";
+
+        /// <summary>
         /// Get or set the Usuage value of the metric.
         /// </summary>
         public int Usuage { get; set; }
@@ -37,5 +43,17 @@ namespace LANLETRA.PerformanceMonitor.Common {
             this.Usuage = usuage;
             this.Speed = speed;
         }
+
+        #region BaseMetric Overrides
+
+        public override string GetPropertyNames(string delimiter) {
+            return string.Format(PropertyNamesSchema, delimiter, Id);
+        }
+
+        public override string GetPropertyValues(string delimiter) {
+            return string.Format(PropertyValuesSchema, delimiter, Usuage, Speed);
+        }
+
+        #endregion // BaseMetric Overrides
     }
 }

@@ -5,6 +5,13 @@ namespace LANLETRA.PerformanceMonitor.Common {
     /// </summary>
     public class RAMMetric : BaseMetric {
         /// <summary>
+        /// {0} is the delimiter and {1} the metric Id; the values follow the same order as the names.
+        /// </summary>
+        private const string PropertyNamesSchema = "{1} Hardware Reserved{0}{1} In Use{0}{1} Modified{0}{1} Standby{0}{1} Free{0}" +
+                                                   "{1} Available{0}{1} Cached{0}{1} Total{0}{1} Installed{0}";
+        private const string PropertyValuesSchema = "{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}{0}";
+
+        /// <summary>
         /// Gets the amount of memory reserved for hardware.
         /// </summary>
         public int HardwareReserved { get; private set; }
@@ -87,5 +94,18 @@ namespace LANLETRA.PerformanceMonitor.Common {
             // "unavailable" apart from a real reading.
             this.Speed = speed;
         }
+
+        #region BaseMetric Overrides
+
+        public override string GetPropertyNames(string delimiter) {
+            return string.Format(PropertyNamesSchema, delimiter, Id);
+        }
+
+        public override string GetPropertyValues(string delimiter) {
+            return string.Format(PropertyValuesSchema, delimiter, HardwareReserved, InUse, Modified, Standby, Free,
+                Available, Cached, Total, Installed);
+        }
+
+        #endregion // BaseMetric Overrides
     }
 }

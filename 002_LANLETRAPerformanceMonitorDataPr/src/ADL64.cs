@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using LANLETRA.PerformanceMonitor.Common.Settings;
+using static LANLETRA.PerformanceMonitor.Common.Settings;
 
 namespace LANLETRA.PerformanceMonitor.DataProvider
 {

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Management;
 using LANLETRA.PerformanceMonitor.Common;
-using LANLETRA.PerformanceMonitor.Common.Settings;
+using static LANLETRA.PerformanceMonitor.Common.Settings;
 
 namespace LANLETRA.PerformanceMonitor.DataProvider
 {

@@ -1,7 +1,7 @@
 using LANLETRA.PerformanceMonitor.Common;
 using LANLETRA.PerformanceMonitor.Common.Configuration;
 using LANLETRA.PerformanceMonitor.Common.MetricObjects;
-using LANLETRA.PerformanceMonitor.Common.Settings;
+using static LANLETRA.PerformanceMonitor.Common.Settings;
 using System;
 using System.Linq;
 

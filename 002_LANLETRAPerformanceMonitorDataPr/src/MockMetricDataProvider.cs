@@ -4,7 +4,7 @@ using System.Linq;
 using LANLETRA.PerformanceMonitor.Common;
 using LANLETRA.PerformanceMonitor.Common.Configuration;
 using LANLETRA.PerformanceMonitor.Common.MetricObjects;
-using LANLETRA.PerformanceMonitor.Common.Settings;
+using static LANLETRA.PerformanceMonitor.Common.Settings;
 
 namespace LANLETRA.PerformanceMonitor.DataProvider
 {

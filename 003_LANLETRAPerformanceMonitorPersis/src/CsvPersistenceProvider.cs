@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using LANLETRA.PerformanceMonitor.Common;
-using LANLETRA.PerformanceMonitor.Common.Settings;
+using static LANLETRA.PerformanceMonitor.Common.Settings;
 
 namespace LANLETRA.PerformanceMonitor.PersistenceProvider
 {

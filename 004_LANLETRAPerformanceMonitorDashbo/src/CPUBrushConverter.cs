@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Data;
 using System.Windows.Media;
 
-using LANLETRA.PerformanceMonitor.Common.Settings;
+using static LANLETRA.PerformanceMonitor.Common.Settings;
 
 namespace LANLETRA.PerformanceMonitor.Dashboard
 {

@@ -8,7 +8,7 @@ using System.Windows.Threading;
 
 using LANLETRA.PerformanceMonitor.Common;
 using LANLETRA.PerformanceMonitor.Common.Configuration;
-using LANLETRA.PerformanceMonitor.Common.Settings;
+using static LANLETRA.PerformanceMonitor.Common.Settings;
 using LANLETRA.PerformanceMonitor.DataProvider;
 using LANLETRA.PerformanceMonitor.PersistenceProvider;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Data;
 
-using LANLETRA.PerformanceMonitor.Common.Settings;
+using static LANLETRA.PerformanceMonitor.Common.Settings;
 
 namespace LANLETRA.PerformanceMonitor.Dashboard
 {
