@@ -178,7 +178,7 @@ namespace LANLETRA.PerformanceMonitor.Dashboard
 
             if (ramMetric != null)
             {
-                _RAMMonitorDataContext = new RAMMonitorViewModel() { Id = metric.Id };
+                _RAMMonitorDataContext = new RAMMonitorViewModel() { Id = ramMetric.Id };
             }
 
             // Feeds the first reading at once, so the charts hold a point before the first timer
