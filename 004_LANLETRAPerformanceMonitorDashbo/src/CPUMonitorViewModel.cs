@@ -99,11 +99,8 @@ namespace LANLETRA.PerformanceMonitor.Dashboard
                 Series[GPUBrushConverter.IntegratedGPUId].Add(gpuMetric.CoreSample.Usuage);
             }
 
-            if (CoreMetrics.Count > 0)
-            {
-                Usuage = (int)CoreMetrics.Average(core => core.Usuage);
-                Total = CoreMetrics.Max(core => core.MaxSpeed);
-            }
+            Usuage = (int)CoreMetrics.Average(core => core.Usuage);
+            Total = CoreMetrics.Max(core => core.MaxSpeed);
         }
     }
 }
