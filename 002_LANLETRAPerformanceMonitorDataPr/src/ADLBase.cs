@@ -205,9 +205,9 @@ namespace LANLETRA.PerformanceMonitor.DataProvider
 		#region Instantiation
 
 		/// <summary>
-		/// Chooses ADL64 only when the reported address width is exactly 64. Any other value,
-		/// including 0 when the query returns no rows, selects ADL32. A WMI failure defaults to
-		/// ADL64.
+		/// Chooses ADL64 only when the reported address width is exactly 64 and the process itself
+		/// is 64-bit. Any other value, including 0 when the query returns no rows, or a 32-bit
+		/// process selects ADL32. A WMI failure assumes a 64-bit Windows.
 		/// </summary>
 		public static ADLBase GetInstance()
 		{
@@ -240,7 +240,7 @@ namespace LANLETRA.PerformanceMonitor.DataProvider
 				is64BitOperatingSystem = true;
 			}
 
-			if (is64BitOperatingSystem)
+			if (is64BitOperatingSystem && Environment.Is64BitProcess)
 			{
 				instance = new ADL64();
 			}
