@@ -246,6 +246,7 @@ namespace LANLETRA.PerformanceMonitor.DataProvider
                                  "to retrieve core clock from the managed GPM library. By default, the reference to this library " +
                                  "will be reset to null to prevent future attempts.";
                     Logger.Error(string.Format("{0}\n{1}", msg, ex.ToString()));
+                    GPMManaged = null;
                     // The list is cleared so the counter fallback appends exactly one reading per
                     // core, with no partial vendor data left in front.
                     coreClocks.Clear();
