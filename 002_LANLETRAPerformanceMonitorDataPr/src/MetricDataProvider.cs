@@ -202,7 +202,7 @@ namespace LANLETRA.PerformanceMonitor.DataProvider
         }
 
         /// <summary>
-        /// Sub-providers already set to null after a failed poll are not disposed here.
+        /// Sub-providers set to null after a failed poll were already disposed there.
         /// </summary>
         public void Dispose()
         {
@@ -267,6 +267,7 @@ namespace LANLETRA.PerformanceMonitor.DataProvider
             {
                 string errorFormat = "LANLETRA.PerformanceMonitor.DataProvider.MetricDataProvider.PollCPU method failed to retrieve metrics from the CPUMetricDataProvider instance. By default, this data provider will be reset to null to prevent future attempts.";
                 Settings.Logger.Error(String.Format("{0}\n{1}", errorFormat, exception.ToString()));
+                this._CPUMetricDataProvider.Dispose();
                 this._CPUMetricDataProvider = null;
             }
 
@@ -291,6 +292,7 @@ namespace LANLETRA.PerformanceMonitor.DataProvider
             {
                 string errorFormat = "LANLETRA.PerformanceMonitor.DataProvider.MetricDataProvider.PollGPU method failed to retrieve metrics from the GPUMetricDataProvider instance. By default, this data provider will be reset to null to prevent future attempts.";
                 Settings.Logger.Error(String.Format("{0}\n{1}", errorFormat, exception.ToString()));
+                this._GPUMetricDataProvider.Dispose();
                 this._GPUMetricDataProvider = null;
             }
 
@@ -315,6 +317,7 @@ namespace LANLETRA.PerformanceMonitor.DataProvider
             {
                 string errorFormat = "LANLETRA.PerformanceMonitor.DataProvider.MetricDataProvider.PollRAM method failed to retrieve metrics from the RAMMetricDataProvider instance. By default, this data provider will be reset to null to prevent future attempts.";
                 Settings.Logger.Error(String.Format("{0}\n{1}", errorFormat, exception.ToString()));
+                this._RAMMetricDataProvider.Dispose();
                 this._RAMMetricDataProvider = null;
             }
 

@@ -245,34 +245,39 @@ namespace LANLETRA.PerformanceMonitor.DataProvider
             ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(queryString);
             ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
 
-            bool hasSpeed = false;
-            int speed = 0;
-
-            if (managementObjectCollection.Count == 0)
+            try
             {
-                string exceptionMessage = "LANLETRA.PerformanceMonitor.DataProvider.RAMMetricDataProvider.GetMemorySpeed method failed to determine the speed of memory installed using WMI.";
-                throw new Exception(exceptionMessage);
-            }
+                bool hasSpeed = false;
+                int speed = 0;
 
-            foreach (ManagementObject managementObject in managementObjectCollection)
+                if (managementObjectCollection.Count == 0)
+                {
+                    string exceptionMessage = "LANLETRA.PerformanceMonitor.DataProvider.RAMMetricDataProvider.GetMemorySpeed method failed to determine the speed of memory installed using WMI.";
+                    throw new Exception(exceptionMessage);
+                }
+
+                foreach (ManagementObject managementObject in managementObjectCollection)
+                {
+                    int memorySpeedValue = (int)((UInt32)managementObject[property]);
+
+                    if (!hasSpeed)
+                    {
+                        hasSpeed = true;
+                        speed = memorySpeedValue;
+                    }
+                    else
+                    {
+                        speed = Math.Min(speed, memorySpeedValue);
+                    }
+                }
+
+                return speed;
+            }
+            finally
             {
-                int memorySpeedValue = (int)((UInt32)managementObject[property]);
-
-                if (!hasSpeed)
-                {
-                    hasSpeed = true;
-                    speed = memorySpeedValue;
-                }
-                else
-                {
-                    speed = Math.Min(speed, memorySpeedValue);
-                }
+                managementObjectSearcher.Dispose();
+                managementObjectCollection.Dispose();
             }
-
-            managementObjectSearcher.Dispose();
-            managementObjectCollection.Dispose();
-
-            return speed;
         }
 
         /// <summary>
@@ -295,28 +300,33 @@ namespace LANLETRA.PerformanceMonitor.DataProvider
             ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(queryString);
             ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
 
-            // Stored before the zero check. With no modules the count stays 0, which is not 1 and
-            // so does not block any dual configuration.
-            RAMMetricDataProvider.MemoryStickCount = managementObjectCollection.Count;
-
-            if (managementObjectCollection.Count == 0)
+            try
             {
-                string exceptionMessage = "LANLETRA.PerformanceMonitor.DataProvider.RAMMetricDataProvider.GetMemoryInstalled method failed to determine the amount of physical memory installed using WMI.";
-                throw new Exception(exceptionMessage);
-            }
+                // Stored before the zero check. With no modules the count stays 0, which is not 1 and
+                // so does not block any dual configuration.
+                RAMMetricDataProvider.MemoryStickCount = managementObjectCollection.Count;
 
-            int installed = 0;
-            foreach (ManagementObject managementObject in managementObjectCollection)
+                if (managementObjectCollection.Count == 0)
+                {
+                    string exceptionMessage = "LANLETRA.PerformanceMonitor.DataProvider.RAMMetricDataProvider.GetMemoryInstalled method failed to determine the amount of physical memory installed using WMI.";
+                    throw new Exception(exceptionMessage);
+                }
+
+                int installed = 0;
+                foreach (ManagementObject managementObject in managementObjectCollection)
+                {
+                    // Each module's capacity is truncated to megabytes before summing. Two 4 GiB
+                    // modules give 4096 + 4096 = 8192.
+                    installed += (int)((UInt64)managementObject[property] / ((UInt64)BytesinMegaBytes));
+                }
+
+                return installed;
+            }
+            finally
             {
-                // Each module's capacity is truncated to megabytes before summing. Two 4 GiB
-                // modules give 4096 + 4096 = 8192.
-                installed += (int)((UInt64)managementObject[property] / ((UInt64)BytesinMegaBytes));
+                managementObjectSearcher.Dispose();
+                managementObjectCollection.Dispose();
             }
-
-            managementObjectSearcher.Dispose();
-            managementObjectCollection.Dispose();
-
-            return installed;
         }
     }
 }
