@@ -45,9 +45,10 @@ namespace LANLETRA.PerformanceMonitor.PersistenceProvider
             {
                 var path = GenerateFilePath();
                 // AutoFlush sends each row to the file as it is written, without waiting for
-                // Close.
-                _writer = new StreamWriter(path) { AutoFlush = true };
-                // Reset so that the first Persist into this file writes the header row.
+                // Close. A session begun in the same second as the last one gets the same file
+                // name, so it appends to that file rather than overwrite it.
+                _writer = new StreamWriter(path, true) { AutoFlush = true };
+                // Reset so that the first Persist of this session writes its header row.
                 _isSessionNew = true;
                 _isSessionActive = true;
             }
@@ -92,6 +93,7 @@ namespace LANLETRA.PerformanceMonitor.PersistenceProvider
             _isSessionActive = false;
             _writer.Close();
             _writer.Dispose();
+            _writer = null;
         }
 
         private string GenerateFilePath()
