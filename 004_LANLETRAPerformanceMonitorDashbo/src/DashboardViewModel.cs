@@ -146,6 +146,13 @@ namespace LANLETRA.PerformanceMonitor.Dashboard
                 _updateTimer.Elapsed -= HandleUpdateTimerElapsed;
                 _updateTimer.Dispose();
             }
+
+            // A recording still on is closed, so its file is released with the window.
+            if (_isRecording)
+            {
+                _persistenceProvider.CloseSession();
+                _isRecording = false;
+            }
         }
 
         /// <summary>

@@ -168,9 +168,11 @@ namespace LANLETRA.PerformanceMonitor.Dashboard
                 SetBinding(IsExpandedProperty, PART_HeaderToggleButtonCheckedBinding);
             }
 
-            // Only the performance figure is pushed after the template loads; the total text and
-            // the expanded content wait for their next change.
+            // The figures and the content for the current IsExpanded are pushed once the template
+            // loads, so values set before it show without waiting for their next change.
             HeaderPerformanceTextPropertyChanged(this, new DependencyPropertyChangedEventArgs());
+            HeaderTotalTextPropertyChanged(this, new DependencyPropertyChangedEventArgs());
+            HandleIsExpandedPropertyChanged(this, new DependencyPropertyChangedEventArgs(IsExpandedProperty, IsExpanded, IsExpanded));
         }
 
         public void Dispose()

@@ -81,9 +81,9 @@ namespace LANLETRA.PerformanceMonitor.Dashboard
             }
             else
             {
-                // With no parameter a null value throws here; the lookup is also case sensitive,
-                // so "discretegpu" gets the default brush.
-                id = value.ToString();
+                // With no parameter a null value reads as an empty id and gets the default brush;
+                // the lookup is also case sensitive, so "discretegpu" gets it too.
+                id = System.Convert.ToString(value);
             }
 
             Brush brush;

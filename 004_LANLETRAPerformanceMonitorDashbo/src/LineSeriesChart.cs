@@ -182,6 +182,8 @@ namespace LANLETRA.PerformanceMonitor.Dashboard
             }
             else
             {
+                // The point interval follows the new count, as it does on a resize.
+                chart._independentAxisInterval = chart._independentAxisMaximum / chart.MaximumPointsDisplayed;
                 foreach (DataSeries serie in chart._series)
                 {
                     chart.PlotSeries(serie);
